@@ -1,0 +1,53 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace EldeRen
+{
+    public class TCPTimeServer
+    {
+        public static void Main(string[] Args)
+        {
+            // Port 13 is the daytime port; binding below it may need elevated rights.
+            int port = 13;
+            try
+            {
+                Socket sckT = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+                IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, port);
+                sckT.Bind(endpoint);
+
+                // Up to 10 pending connections queue while one is being answered.
+                sckT.Listen(10);
+
+                Console.WriteLine("Starting time server on TCP port {0}", port);
+                Console.WriteLine("Press Ctrl+C to terminate server!");
+
+                while (true)
+                {
+                    // Clients are served one at a time; Accept blocks, and any socket error ends
+                    // the whole server through the catch below.
+                    Socket sckTChild = sckT.Accept();
+
+                    string timestr;
+                    // DateTime.Now is read twice, so the date and time can straddle midnight and
+                    // disagree; the text follows the current culture's formats.
+                    timestr = DateTime.Now.ToShortDateString() + " "
+                              + DateTime.Now.ToLongTimeString();
+
+                    byte[] arTime = Encoding.ASCII.GetBytes(timestr);
+
+                    sckTChild.Send(arTime);
+
+                    sckTChild.Shutdown(SocketShutdown.Both);
+                    sckTChild.Close();
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error creating socket:\n{0}", e.ToString());
+            }
+        }
+    }
+}
