@@ -31,10 +31,10 @@ namespace EldeRen
                     Socket sckTChild = sckT.Accept();
 
                     string timestr;
-                    // DateTime.Now is read twice, so the date and time can straddle midnight and
-                    // disagree; the text follows the current culture's formats.
-                    timestr = DateTime.Now.ToShortDateString() + " "
-                              + DateTime.Now.ToLongTimeString();
+                    // The text follows the current culture's formats.
+                    DateTime now = DateTime.Now;
+                    timestr = now.ToShortDateString() + " "
+                              + now.ToLongTimeString();
 
                     byte[] arTime = Encoding.ASCII.GetBytes(timestr);
 
