@@ -26,21 +26,29 @@ namespace EldeRen
 
                 while (true)
                 {
-                    // Clients are served one at a time; Accept blocks, and any socket error ends
+                    // Clients are served one at a time; Accept blocks, and an Accept error ends
                     // the whole server through the catch below.
                     Socket sckTChild = sckT.Accept();
 
                     string timestr;
-                    // The text follows the current culture's formats.
+                    // DateTime.Now is read once, so the date and time cannot straddle midnight and
+                    // disagree; the text follows the current culture's formats.
                     DateTime now = DateTime.Now;
                     timestr = now.ToShortDateString() + " "
                               + now.ToLongTimeString();
 
                     byte[] arTime = Encoding.ASCII.GetBytes(timestr);
 
-                    sckTChild.Send(arTime);
+                    try
+                    {
+                        sckTChild.Send(arTime);
 
-                    sckTChild.Shutdown(SocketShutdown.Both);
+                        sckTChild.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (SocketException)
+                    {
+                        // The client reset or dropped the connection; serve the next one.
+                    }
                     sckTChild.Close();
                 }
             }

@@ -12,7 +12,7 @@ namespace EldeRen
         public void ServesTimeThenReportsTakenPort()
         {
             new Thread(() => TCPTimeServer.Main(null)) { IsBackground = true }.Start();
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 6; i++)
             {
                 TcpClient client = null;
                 for (int tries = 0; client == null; tries++)
@@ -26,6 +26,14 @@ namespace EldeRen
                         Thread.Sleep(100);
                     }
                 }
+                if (i < 4)
+                {
+                    // Clients that reset at once must not stop the server; several, as each races the reply.
+                    client.LingerState = new LingerOption(true, 0);
+                    client.Close();
+                    continue;
+                }
+                client.ReceiveTimeout = 5000;
                 string reply = new StreamReader(client.GetStream()).ReadToEnd();
                 client.Close();
                 Assert.InRange((DateTime.Now - DateTime.Parse(reply)).TotalSeconds, -5, 5);
